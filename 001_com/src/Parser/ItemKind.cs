@@ -1,0 +1,10 @@
+namespace Parser
+{
+	/// <summary>
+	/// Classifies a command-line token.
+	/// </summary>
+	internal enum ItemKind
+	{
+		Parameter, Argument, Neither
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Parser
+{
+    [Serializable()]
+    internal sealed class ParseException : Exception
+    {
+        internal ParseException() : base("Generic Parse Exception.") { }
+        internal ParseException(string message) : base(message) { }
+        internal ParseException(Exception innerException) : base("Generic Parse Exception.", innerException) { }
+        internal ParseException(string message, Exception innerException) : base(message, innerException) { }
+        /// <summary>
+        /// This is needed so the serializable exception can be rebuilt when deserialized.
+        /// </summary>
+        internal ParseException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}

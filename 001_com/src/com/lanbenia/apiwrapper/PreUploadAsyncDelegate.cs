@@ -1,0 +1,9 @@
+using com.lanbenia.apiwrapper.wrappers;
+
+namespace com.lanbenia.apiwrapper
+{
+	/// <summary>
+	/// Receives the path of the file about to be uploaded.
+	/// </summary>
+	internal delegate void PreUploadAsyncDelegate(string filePath);
+}

@@ -1,0 +1,9 @@
+using com.lanbenia.apiwrapper.wrappers;
+
+namespace com.lanbenia.apiwrapper
+{
+    /// <summary>
+    /// Has the same fields as the upload progress event arguments.
+    /// </summary>
+    internal delegate void ProgressChangedAsyncDelegate(int percentage, long bytesSent, long totalBytesToSend, bool isSignificant);
+}
