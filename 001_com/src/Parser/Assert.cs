@@ -2,7 +2,7 @@ using System;
 
 #pragma warning disable 1591
 
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
     /// <summary>
     /// Argument checks that report a failure as ParseException, with the underlying argument

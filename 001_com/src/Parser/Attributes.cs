@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
 	/// <summary>
 	/// These are shared settings for option attributes. Every property is a plain store except

@@ -1,6 +1,6 @@
 using System;
 
-namespace Parser {
+namespace com.lanbenia.apiwrapper.cli.Parser {
     /// <summary>
     /// Index runs from -1 (before the first element) to EndIndex (past the last element).
     /// </summary>

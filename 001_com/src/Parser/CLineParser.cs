@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
-namespace Parser {
+namespace com.lanbenia.apiwrapper.cli.Parser {
 	/// <summary>
 	/// Cursor over the argument array that consumes one option at a time; after construction,
 	/// MoveNext must be called before Current is read.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections;
 
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
 	internal abstract class CommandLineOptionsBase
 	{

@@ -1,7 +1,7 @@
 using System.IO;
 using System;
 
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
     internal sealed class CommandLineParserSettings
     {
@@ -179,6 +179,8 @@ namespace Parser
             }
         }
         #region Private Members
+
+        private CommandLineParserSettings _settings;
 
         private bool ParseHelp(CommandLineOptionsBase options, string[] arguments)
         {

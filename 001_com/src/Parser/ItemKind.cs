@@ -1,4 +1,4 @@
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
 	/// <summary>
 	/// Classifies a command-line token.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
 	internal static class Keywords
 	{

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
     [Serializable()]
     internal sealed class ParseException : Exception

@@ -1,4 +1,4 @@
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
 	/// <summary>
 	/// Values are distinct bits, so several states can be combined with OR.

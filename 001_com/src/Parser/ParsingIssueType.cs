@@ -1,4 +1,4 @@
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
 	/// <summary>
 	/// Each issue is a distinct bit, so a parameter can carry several issues at once.

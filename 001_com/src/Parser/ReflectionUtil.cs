@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 
 #pragma warning disable 1591
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
     internal static class ReflectionUtil
     {

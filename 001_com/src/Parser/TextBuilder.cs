@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Collections;
 
 #pragma warning disable 1591
-namespace Parser
+namespace com.lanbenia.apiwrapper.cli.Parser
 {
     /// <summary>
     /// Represents a helper class to help build help-text with required formatting.

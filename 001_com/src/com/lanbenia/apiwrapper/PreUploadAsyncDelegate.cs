@@ -1,4 +1,3 @@
-using com.lanbenia.apiwrapper.wrappers;
 
 namespace com.lanbenia.apiwrapper
 {
