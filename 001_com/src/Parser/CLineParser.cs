@@ -515,7 +515,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser {
 					allRRulesMet = false;
 				}
 			}
-			return allRRulesMet;
+			return IgnoreCustomRules || allRRulesMet;
 		}
 		
 		private bool EnforceMutuallyExclusiveRule() {
