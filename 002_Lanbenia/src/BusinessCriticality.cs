@@ -29,6 +29,11 @@ namespace Lanbenia
         /// <summary>
         /// Very Low
         /// </summary>
-        VeryLow
+        VeryLow,
+
+        /// <summary>
+        /// Not chosen: no criticality is sent
+        /// </summary>
+        Undefined
     }
 }

@@ -153,7 +153,7 @@ namespace Lanbenia.Designers.Utils
         private static string NewBinariesDirectoryArrayInitializerExpression(EditingContext editingContext)
         {
             // The result is an array initializer holding the single identifier BinariesDirectory.
-            return ExpressionUtil.NewArrayInitializerExpression(new string[] { BinariesDirectoryIdentifier }, editingContext);
+            return ExpressionUtil.NewArrayInitializerExpression<string>(new string[] { BinariesDirectoryIdentifier }, editingContext);
         }
     }
 }

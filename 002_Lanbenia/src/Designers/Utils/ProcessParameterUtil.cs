@@ -10,7 +10,6 @@ using System.Activities.Presentation.Model;
 using System.Activities.Presentation.View;
 using System.Collections.ObjectModel;
 using Microsoft.TeamFoundation.Build.Workflow;
-using Lanbenia.TFS.Activity.Utils;
 namespace Lanbenia.Designers.Utils {
     /// <summary>
     /// Provides static access to TFS Build Process Parameters and Metadata (e.g. for the PropertyInspector Window(s)).

@@ -8,7 +8,6 @@ namespace Lanbenia.Designers.Utils {
 	using System.Activities.Presentation;
 	using System.Activities.Presentation.View;
 	using System.Activities.Presentation.Model;
-	using Lanbenia.TFS.Activity.Utils;
 
 	/// <summary>
 	/// Provides static access to <see cref="System.Activities.Presentation.PropertyInspector.PropertyInspectorView">PropertyInspectorView</see>,
