@@ -24,9 +24,12 @@ namespace Lanbenia.Tests
             Service.Start();
         }
 
+        /// <summary>
+        /// The service is left to end with the test process: Mono's HttpListener, closed while the
+        /// client's keep-alive connections are open, can throw on a pool thread and end the process.
+        /// </summary>
         public void Dispose()
         {
-            Service.Stop();
         }
 
         /// <summary>The -vuser/-vpassword credentials followed by the given arguments.</summary>
