@@ -95,8 +95,6 @@ namespace Microsoft.TeamFoundation.Build.Workflow
     public enum BrowsableContext
     {
         Always,
-        Never,
-        EditOnly,
     }
 
     /// <summary>How a process parameter shows in a build definition.</summary>
@@ -123,13 +121,9 @@ namespace Microsoft.TeamFoundation.Build.Workflow
 
 namespace Microsoft.TeamFoundation.Build.Workflow.Activities
 {
-    [Flags]
     public enum HostEnvironmentOption
     {
-        None = 0,
-        Controller = 1,
-        Agent = 2,
-        All = Controller | Agent,
+        All,
     }
 
     /// <summary>Marks an activity that a build may run, and where.</summary>
