@@ -57,15 +57,15 @@ namespace Lanbenia.Tests
         [Fact]
         public void TheActivityUploadsAndScansAndWritesTheBuildLog()
         {
-            string folder = TempFolder();
+            string folder = TempFolder(), other = TempFolder();
             File.WriteAllText(Path.Combine(folder, "a.dll"), "a");
-            File.WriteAllText(Path.Combine(folder, "b.dll"), "b");
+            File.WriteAllText(Path.Combine(other, "b.dll"), "b");
             UploadAndScan activity = NewActivity();
             string name = NewName("tfs");
             activity.ApplicationName = name;
             activity.SandboxName = "$(BuildDefinitionName)";
             activity.CreateSandbox = true;
-            activity.Filepath = new[] { folder };
+            activity.Filepath = new[] { folder, other };
             var invoker = new WorkflowInvoker(activity);
             invoker.Extensions.Add(new BuildDetail(new BuildDefinition("Nightly", "Project")));
             invoker.Extensions.Add(new Microsoft.TeamFoundation.Build.Client.BuildAgent(folder));
@@ -78,7 +78,7 @@ namespace Lanbenia.Tests
             Assert.Contains("Attempting to create a new sandbox with name \"Nightly\".", log);
             Assert.Contains("Attempting to create a new build with name \"Nightly-1\".", log);
             Assert.Contains("Uploading: " + Path.Combine(folder, "a.dll"), log);
-            Assert.Contains("Uploading: " + Path.Combine(folder, "b.dll"), log);
+            Assert.Contains("Uploading: " + Path.Combine(other, "b.dll"), log);
             Assert.Contains("will be automatically submitted for scanning", log);
             Assert.Contains("[warning] --End UploadAndScan--", log);
             Assert.DoesNotContain("[error]", log);

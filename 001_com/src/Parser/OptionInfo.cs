@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 
 namespace com.lanbenia.apiwrapper.cli.Parser
@@ -17,6 +18,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser
 		private readonly FieldInfo _member;
 		private readonly string _shortName;
 		private readonly string _longName;
+		private List<string> _arrayValues = new List<string>();
 		#endregion
 
 		#region Properties
@@ -125,11 +127,13 @@ namespace com.lanbenia.apiwrapper.cli.Parser
 
 		/// <summary>
 		/// Sets an array field from one or more values; every value must fit the element type.
+		/// When the option appears again in the same command line, its values follow the earlier ones.
 		/// </summary>
 		internal bool SetArrayValue(IList<string> values)
 		{
 			if (!IsArray || values == null || values.Count == 0)
 				return false;
+			values = _arrayValues.Concat(values).ToList();
 			Type elementType = MemberType.GetElementType();
 			Array array = Array.CreateInstance(elementType, values.Count);
 			for (int i = 0; i < values.Count; i++)
@@ -140,6 +144,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser
 				array.SetValue(converted, i);
 			}
 			_member.SetValue(_options, array);
+			_arrayValues = (List<string>)values;
 			return true;
 		}
 
