@@ -197,7 +197,7 @@ namespace Lanbenia.Tests
             string appId = CreateApp(NewName("sandbox"));
             string sandboxId = Attr(Run("-action", "CreateSandbox", "-appid", appId, "-sandboxname", "feature")[0], "sandbox_id");
             Assert.Contains("sandbox_name=\"feature\"", Run("-action", "GetSandboxList", "-appid", appId)[0]);
-            Assert.Contains("custom_Owner=\"Bob\"", Run("-action", "UpdateSandbox", "-sandboxid", sandboxId, "-customfieldname", "Owner", "-customfieldvalue", "Bob")[0]);
+            Assert.Contains("<customfield name=\"Owner\" value=\"Bob\" />", Run("-action", "UpdateSandbox", "-sandboxid", sandboxId, "-customfieldname", "Owner", "-customfieldvalue", "Bob")[0]);
             string file = Path.Combine(TempFolder(), "s.jar");
             File.WriteAllText(file, "x");
             string buildId = Attr(Run("-action", "CreateBuild", "-appid", appId, "-sandboxid", sandboxId, "-version", "s1")[0], "build_id");
