@@ -170,7 +170,9 @@ namespace Lanbenia.Tests
             Assert.Contains("FILE_ID,FILE_NAME,FILE_STATUS,FILE_SIZE", list);
             Assert.Contains(",b.jar,Uploaded,200000", list);
             string fileId = Attr(Run("-action", "GetFileList", "-appid", appId)[0], "file_id");
-            Assert.DoesNotContain("b.jar", Run("-action", "RemoveFile", "-appid", appId, "-fileid", fileId)[0]);
+            string removed = Run("-action", "RemoveFile", "-appid", appId, "-fileid", fileId)[0];
+            Assert.Contains("<filelist app_id=\"" + appId + "\"", removed);
+            Assert.DoesNotContain("b.jar", removed);
         }
 
         [Fact]

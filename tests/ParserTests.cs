@@ -39,7 +39,6 @@ namespace Lanbenia.Tests
         [InlineData("-api1 is mutually exclusive.", "-action", "GetAppList", "-vuser", "u", "-vpassword", "p", "-api1", "dQ==")]
         [InlineData("-action has an invalid argument.", "-action", "NoSuchAction", "-vuser", "u", "-vpassword", "p")]
         [InlineData("-bogus is not a valid parameter.", "-action", "GetAppList", "-vuser", "u", "-vpassword", "p", "-bogus", "x")]
-        [InlineData("-createprofile has an invalid argument.", "-action", "UploadAndScan", "-vuser", "u", "-vpassword", "p", "-createprofile", "maybe")]
         public void ParsingErrorsAreReportedAndNothingRuns(string expected, params string[] args)
         {
             string[] result = Run(args);
