@@ -45,9 +45,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser {
 		internal string Next {
 			get {
 				if (Index == -1) throw new ParseException(new InvalidOperationException());
-				// This uses > rather than >=, so at Index == EndIndex, Next reads past the end of
-				// the array.
-				if (Index > EndIndex) throw new ParseException(new InvalidOperationException());
+				if (Index >= EndIndex) throw new ParseException(new InvalidOperationException());
 				if (IsLast) return null;
 				return Arguments[Index + 1];
 			}

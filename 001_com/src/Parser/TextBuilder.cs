@@ -305,11 +305,14 @@ namespace com.lanbenia.apiwrapper.cli.Parser
                         (AddSwitchToInfo ? Options.LongSwitch : "");
                     arr[count % numberOfGroups] = paddingSpaces + parsingInfo.LongName;
 
-                    if (count % numberOfGroups == numberOfGroups - 1 || count == list.Count - 1)
+                    if (count % numberOfGroups == numberOfGroups - 1)
                         ret.AppendLine(string.Format(outline, arr));
                     count++;
                 }
             }
+            // A last row that is not full is written after the loop.
+            if (count % numberOfGroups != 0)
+                ret.AppendLine(string.Format(outline, arr));
             return ret.ToString();
         }
 
@@ -319,7 +322,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser
             foreach (ParsingIssue value in Options.ParsingInfoList)
             {
                 var sb = new StringBuilder();
-                AppendNonOptionParam(sb, value, 0, AddSwitchToInfo);
+                AppendNonOptionParam(sb, value, InfoLeadingSpaces, AddSwitchToInfo);
                 AppendInfoText(sb, value);
                 ret.AppendLine(sb.ToString());
             }

@@ -189,7 +189,7 @@ namespace com.lanbenia.http
                                     WriteText(requestOutputStream, DELIMITER + boundaryString + CRLF, encoding);
                                     WriteText(requestOutputStream,
                                               string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"",
-                                                            pairName, binaryFile.FullName) + CRLF, encoding);
+                                                            pairName, binaryFile.Name) + CRLF, encoding);
                                     WriteText(requestOutputStream,
                                               string.Format("Content-Type: {0}",
                                                             (contentType != null) ? contentType : "application/octet-stream"

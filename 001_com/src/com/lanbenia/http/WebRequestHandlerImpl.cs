@@ -160,6 +160,8 @@ namespace com.lanbenia.http
                 {
                     HttpWebResponse response = (HttpWebResponse) exception.Response;
                     responseCode = response.StatusCode;
+                    // Nothing reads an error response's body, so it is closed to free its connection.
+                    response.Close();
                 }
                 else
                 {

@@ -3525,7 +3525,7 @@ namespace com.lanbenia.apiwrapper.cli
                                 // Outer quotes are removed only when the field both starts and
                                 // ends with a quote. The doubled-quote unescape then runs on the
                                 // inner text.
-                                if (Regex.IsMatch(item, @""".*"""))
+                                if (Regex.IsMatch(item, @"^"".*""$"))
                                 {
                                     item = item.Substring(1, item.Length - 2);
                                 }
