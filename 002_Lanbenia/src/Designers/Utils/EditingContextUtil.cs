@@ -61,18 +61,17 @@ namespace Lanbenia.Designers.Utils
                 var modelChangeInfo = ReflectionUtil.GetDeclaredPropertyValue<object>(eventArgs, "ModelChangeInfo");
                 if (modelChangeInfo != null)
                 {
-                    // ModelChangeType is read by reflection and compared against the enum's named
-                    // fields instead of the enum type itself.
+                    // ModelChangeType is read by reflection and compared by value against the
+                    // enum's named values, parsed from the enum type found by name.
                     var modelChangeType = ReflectionUtil.GetDeclaredPropertyValue<object>(modelChangeInfo, "ModelChangeType");
                     if (modelChangeType != null)
                     {
                         var modelChangeTypeEnumType = ReflectionUtil.GetAssemblyType(typeof(ModelChangedEventArgs).Assembly, "System.Activities.Presentation.Services.ModelChangeType");
                         if (modelChangeTypeEnumType != null)
                         {
-                            // Equality here is reference equality on boxed enum values.
-                            if (modelChangeType == ReflectionUtil.GetDeclaredFieldValue<object>(modelChangeType, "CollectionItemRemoved"))
+                            if (modelChangeType.Equals(Enum.Parse(modelChangeTypeEnumType, "CollectionItemRemoved")))
                                 return true;
-                            else if (modelChangeType == ReflectionUtil.GetDeclaredFieldValue<object>(modelChangeType, "PropertyChanged"))
+                            else if (modelChangeType.Equals(Enum.Parse(modelChangeTypeEnumType, "PropertyChanged")))
                             {
                                 var modelItem = ReflectionUtil.GetDeclaredPropertyValue<ModelItem>(modelChangeInfo, "Subject");
                                 // Setting the root's Implementation property to null is treated as
@@ -189,9 +188,9 @@ namespace Lanbenia.Designers.Utils
             public CustomUndoUnit(EditingContext context)
                 : base(context)
             {
-                // Tick count makes each description unique per creation, e.g.
-                // "…CustomUndoUnit_635…", which Undo matches by string.
-                this.Description = string.Format("{0}_{1}", UndoUnitPrefix, DateTime.Now.Ticks);
+                // A new Guid makes each description unique per creation, which Undo matches by
+                // string.
+                this.Description = string.Format("{0}_{1}", UndoUnitPrefix, Guid.NewGuid());
             }
 
             #endregion

@@ -105,7 +105,7 @@ namespace Lanbenia.Designers.Utils
         }
 
         /// <summary>
-        /// This changes the shared DisplayNameAttribute instance through reflection. Every editor
+        /// This changes the property's DisplayNameAttribute instance through reflection. Every editor
         /// that reads that attribute object will see the new name.
         /// </summary>
         private static void SetPropertyDisplayName(ModelProperty property, string displayName)
@@ -113,9 +113,9 @@ namespace Lanbenia.Designers.Utils
             if (property != null)
             {
                 DisplayNameAttribute displayNameAttribute = (DisplayNameAttribute)property.Attributes[typeof(DisplayNameAttribute)];
-                // A property without a DisplayNameAttribute is left as it is, and no attribute is
-                // added.
-                if (displayNameAttribute != null)
+                // A property without a DisplayNameAttribute of its own gets the shared default
+                // one from the indexer; it is left as it is, and no attribute is added.
+                if (displayNameAttribute != null && !ReferenceEquals(displayNameAttribute, DisplayNameAttribute.Default))
                 {
                     // DisplayNameAttribute exposes DisplayNameValue only as a protected setter, so
                     // it is written through reflection.

@@ -202,9 +202,8 @@ namespace Lanbenia.Designers.Utils
             {
                 var childrenQueue = new Queue<DependencyObject>();
                 childrenQueue.Enqueue(dependencyObject);
-                // The check uses <=, so the search stops only once the list holds more than
-                // maxCount items, letting maxCount + 1 results through.
-                while (childrenQueue.Count > 0 && (maxCount < 0 || children.Count <= maxCount))
+                // The search stops once the list holds maxCount items.
+                while (childrenQueue.Count > 0 && (maxCount < 0 || children.Count < maxCount))
                 {
                     var child = childrenQueue.Dequeue();
                     if (child is T)
