@@ -230,6 +230,10 @@ namespace Lanbenia.Tests
             Assert.Contains("line=\"2\"", Run("-action", "GetCallStacks", "-buildid", build[1], "-flawid", "2")[0]);
             // Any list in csv: the header row of attribute names, then the values.
             Assert.Contains("VENDOR_ID,VENDOR_NAME", Run("-action", "GetVendorList", "-format", "csv")[0]);
+            // A value with a comma or a quote is quoted too.
+            string name = NewName("web") + ",\"api\"";
+            CreateApp(name);
+            Assert.Contains("\"" + name.Replace("\"", "\"\"") + "\"", Run("-action", "GetAppList", "-format", "csv")[0]);
         }
 
         [Fact]

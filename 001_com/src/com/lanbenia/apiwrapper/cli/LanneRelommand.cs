@@ -3157,7 +3157,7 @@ namespace com.lanbenia.apiwrapper.cli
 
                                 String escapedSingleQuotesString = xmlNode
                                     .Attributes[j].Value.Replace("\"", "\"\"");
-                                String format = escapedSingleQuotesString.Contains(" ") ?
+                                String format = escapedSingleQuotesString.IndexOfAny(new[] { ' ', ',', '"' }) >= 0 ?
                                     "\"{0}\"" : "{0}";
 
                                 attributeValues[j] = String.Format(format, escapedSingleQuotesString);
