@@ -14,7 +14,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser
         {
             if (value == null)
             {
-                throw new ParseException("Assert Failed.", new ArgumentNullException(paramName));
+                throw new ParseException(Keywords.AssertFailedText, new ArgumentNullException(paramName));
             }
         }
 

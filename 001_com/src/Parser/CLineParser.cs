@@ -12,16 +12,6 @@ namespace com.lanbenia.apiwrapper.cli.Parser {
 	[DebuggerDisplay("Current = {Current}, Next = {Next}")]
 	internal sealed class CLineParser {
 		
-		#region Types
-
-		enum ItemKind {
-			Parameter,
-			Argument,
-			Neither
-		}
-
-		#endregion
-		
 		#region Data Members
 
 		private CommandLineOptionsBase _options;
@@ -521,7 +511,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser {
 		private bool EnforceMutuallyExclusiveRule() {
 			var allMERulesMet = true;
 			Dictionary<string, List<OptionInfo>> meDict = GetMutuallyExclusiveDict();
-			ProcesMutuallyExclusiveDict(meDict, ref allMERulesMet);
+			ProcessMutuallyExclusiveDict(meDict, ref allMERulesMet);
 			return allMERulesMet;
 		}
 		private Dictionary<string, List<OptionInfo>> GetMutuallyExclusiveDict() {
@@ -553,7 +543,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser {
 			return result;
 		}
 		
-		private void ProcesMutuallyExclusiveDict(Dictionary<string, List<OptionInfo>> meDict, ref bool allMERulesMet) {
+		private void ProcessMutuallyExclusiveDict(Dictionary<string, List<OptionInfo>> meDict, ref bool allMERulesMet) {
 			foreach (var ruleList in meDict.Values) {
 				// A group with a single member cannot conflict.
 				if (ruleList.Count > 1) {

@@ -40,8 +40,8 @@ namespace com.lanbenia.apiwrapper.cli.Parser
         {
             // Both prefixes default to "-", so short and long options share one prefix and help is
             // matched as "-help".
-            _shortSwitch = "-";
-            _longSwitch = "-";
+            _shortSwitch = Keywords.ShortSwitch;
+            _longSwitch = Keywords.LongSwitch;
             // The lists are created once here behind a private setter, so they are never null on a
             // constructed options object.
             ParsingErrorList = new List<ParsingIssue>();

@@ -189,7 +189,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser
             {
                 // Each whole argument is matched against LongSwitch plus "help", e.g. "-help" with
                 // the default prefix. With CaseSensitive false, "-HELP" matches too.
-                if (string.Compare(arguments[i], options.LongSwitch + "help", !exact) == 0)
+                if (string.Compare(arguments[i], options.LongSwitch + Keywords.HelpWord, !exact) == 0)
                 {
                     return true;
                 }

@@ -6,9 +6,9 @@ namespace com.lanbenia.apiwrapper.cli.Parser
     [Serializable()]
     internal sealed class ParseException : Exception
     {
-        internal ParseException() : base("Generic Parse Exception.") { }
+        internal ParseException() : base(Keywords.ParserExceptionText) { }
         internal ParseException(string message) : base(message) { }
-        internal ParseException(Exception innerException) : base("Generic Parse Exception.", innerException) { }
+        internal ParseException(Exception innerException) : base(Keywords.ParserExceptionText, innerException) { }
         internal ParseException(string message, Exception innerException) : base(message, innerException) { }
         /// <summary>
         /// This is needed so the serializable exception can be rebuilt when deserialized.

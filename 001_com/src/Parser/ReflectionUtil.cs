@@ -75,7 +75,6 @@ namespace com.lanbenia.apiwrapper.cli.Parser
         private static bool IsValidMember(FieldInfo member)
         {
             bool ret = member != null
-                       && member != null
                        && !member.IsInitOnly
                        && !member.IsLiteral
                        && !member.IsStatic;

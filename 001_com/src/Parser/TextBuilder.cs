@@ -205,39 +205,39 @@ namespace com.lanbenia.apiwrapper.cli.Parser
             {
                 case ParsingIssueType.Required:
                     errorLine.Append(" ");
-                    errorLine.Append("is required.");
+                    errorLine.Append(Keywords.ParsingIssueText.Required);
                     break;
                 case ParsingIssueType.RequiredBy:
                     errorLine.Append(" ");
-                    errorLine.Append("is required for the selected action.");
+                    errorLine.Append(Keywords.ParsingIssueText.RequiredBy);
                     break;
                 case ParsingIssueType.IncompatibleArgument:
                     errorLine.Append(" ");
-                    errorLine.Append("has an incompatible argument.");
+                    errorLine.Append(Keywords.ParsingIssueText.IncompatibleArgument);
                     break;
                 case ParsingIssueType.MissingArgument:
                     errorLine.Append(" ");
-                    errorLine.Append("is missing an argument.");
+                    errorLine.Append(Keywords.ParsingIssueText.MissingArgument);
                     break;
                 case ParsingIssueType.InvalidArgument:
                     errorLine.Append(" ");
-                    errorLine.Append("has an invalid argument.");
+                    errorLine.Append(Keywords.ParsingIssueText.InvalidArgument);
                     break;
                 case ParsingIssueType.InvalidPath:
                     errorLine.Append(" ");
-                    errorLine.Append("does not represent a valid path.");
+                    errorLine.Append(Keywords.ParsingIssueText.InvalidPath);
                     break;
                 case ParsingIssueType.MutualExclusiveness:
                     errorLine.Append(" ");
-                    errorLine.Append("is mutually exclusive.");
+                    errorLine.Append(Keywords.ParsingIssueText.MutualExclusiveness);
                     break;
                 case ParsingIssueType.MutualInclusiveness:
                     errorLine.Append(" ");
-                    errorLine.Append("is required.");
+                    errorLine.Append(Keywords.ParsingIssueText.MutualInclusiveness);
                     break;
                 case ParsingIssueType.Unknown:
                     errorLine.Append(" ");
-                    errorLine.Append("is not a valid parameter.");
+                    errorLine.Append(Keywords.ParsingIssueText.Unknown);
                     break;
             }
         }
@@ -338,7 +338,7 @@ namespace com.lanbenia.apiwrapper.cli.Parser
             {
                 case ParsingIssueType.OptionalBy:
                     infoLine.Append(" ");
-                    infoLine.Append("");
+                    infoLine.Append(Keywords.ParsingIssueText.OptionalBy);
                     break;
             }
         }
@@ -480,9 +480,9 @@ namespace com.lanbenia.apiwrapper.cli.Parser
             if (option.Required)
             {
                 if (string.IsNullOrEmpty(option.HelpText))
-                    option.HelpText = string.Format("{0}", "<Required>");
+                    option.HelpText = string.Format("{0}", Keywords.RequiredWord);
                 else
-                    option.HelpText = string.Format("{0} {1}", "<Required>",
+                    option.HelpText = string.Format("{0} {1}", Keywords.RequiredWord,
                         option.HelpText);
             }
             if (option.DisplayEnumOptions)
@@ -492,11 +492,11 @@ namespace com.lanbenia.apiwrapper.cli.Parser
                 {
                     string enumValues = string.Join(", ", names);
                     if (string.IsNullOrEmpty(option.HelpText))
-                        option.HelpText = string.Format("{0} {1}", "Must be one of the following:",
+                        option.HelpText = string.Format("{0} {1}", Keywords.EnumNamesText,
                             enumValues);
                     else
                         option.HelpText = string.Format("{0} {1} {2}", option.HelpText,
-                            "Must be one of the following:", enumValues);
+                            Keywords.EnumNamesText, enumValues);
                 }
             }
 
@@ -705,9 +705,9 @@ namespace com.lanbenia.apiwrapper.cli.Parser
             AppendErrorsBeforeOptions = true;
             AppendInfoBeforeOptions = true;
 
-            ErrorLabel = "Parsing error(s):";
-            InfoLabel = "The following parameters are optional for the selected action:";
-            UsageLabel = "Usage:";
+            ErrorLabel = Keywords.ErrorsLabel;
+            InfoLabel = Keywords.InfoLabel;
+            UsageLabel = Keywords.UsageLabel;
 
             ErrorLeadingSpaces = 2;
             InfoLeadingSpaces = 2;
