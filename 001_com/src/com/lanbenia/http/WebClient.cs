@@ -138,10 +138,10 @@ namespace com.lanbenia.http
 		{
 			// Works on a copy so that adding "filename" never changes the caller's QueryString.
 			NameValueCollection urlQueryString = queryString == null ? new NameValueCollection() : new NameValueCollection(queryString);
-			object saveAs = urlQueryString.Get("save_as");
+			string saveAs = urlQueryString.Get("save_as");
 			// A "save_as" value overrides the file's own name; for example save_as=report.zip
 			// sends filename=report.zip for any local file.
-			urlQueryString["filename"] = saveAs is string ? (string)saveAs : binaryFile.Name;
+			urlQueryString["filename"] = saveAs != null ? saveAs : binaryFile.Name;
 			return urlQueryString;
 		}
 

@@ -60,7 +60,6 @@ namespace com.lanbenia.http
             // raised.
             if ((requestOutputStream != null) && (fileInputStream != null))
             {
-                int CHUNK_SIZE = WebRequestHandler.CHUNK_SIZE;
                 int bytesRead = -1;
                 int totalBytesRead = 0;
                 int currentProgressPercentage = 0;
@@ -91,7 +90,7 @@ namespace com.lanbenia.http
                         totalBytesRead += bytesRead;
                         // Truncates toward zero: 32768 of 65536 bytes gives 50, 65535 of 65536
                         // gives 99, and only the last byte gives 100.
-                        int progressPercentage = (int) ((double) (1.0*totalBytesRead/totalBytesToSend)*100);
+                        int progressPercentage = (int) (1.0*totalBytesRead/totalBytesToSend*100);
 
                         // Listener events fire only when the whole percentage rises, so chunks
                         // within the same percent give one event; values above 100, as when the

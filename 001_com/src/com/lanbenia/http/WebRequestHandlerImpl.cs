@@ -73,7 +73,7 @@ namespace com.lanbenia.http
             Stream os = connection.GetRequestStream();
 
             InfoWriteLine("Writing to the request's OutputStream");
-            Stream fis = (Stream) new FileStream(binaryFile.FullName, FileMode.Open, FileAccess.Read);
+            Stream fis = new FileStream(binaryFile.FullName, FileMode.Open, FileAccess.Read);
 
             try
             {
@@ -222,7 +222,7 @@ namespace com.lanbenia.http
 
         public override int GetUnauthorizedResponseCodeConstant()
         {
-            return (401);
+            return ((int) HttpStatusCode.Unauthorized);
         }
 
 
@@ -255,7 +255,7 @@ namespace com.lanbenia.http
         private static IWebProxy NewProxy(ProxyData proxyData) {
             // A supplied IWebProxy wins over host and port; its Credentials are replaced when
             // username and password are both set.
-            IWebProxy proxy = proxyData.proxy != null ? proxyData.proxy : (IWebProxy) new WebProxy(proxyData.host, proxyData.port);
+            IWebProxy proxy = proxyData.proxy != null ? proxyData.proxy : new WebProxy(proxyData.host, proxyData.port);
             if (proxyData.username != null && proxyData.password != null) {
                 proxy.Credentials = new NetworkCredential(proxyData.username, new string(proxyData.password));
             }

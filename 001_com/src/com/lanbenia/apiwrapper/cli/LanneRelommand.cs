@@ -239,7 +239,7 @@ namespace com.lanbenia.apiwrapper.cli
         }
 
         /// <summary>
-        /// The values start at 1 so that 0 means the option was not given. CommonUploadAndScan2
+        /// The values start at 1 so that 0 means the option was not given. CreateBuildUploadAndScan
         /// relies on this when it compares _auto_scan with 0.
         /// </summary>
         internal enum TrueOrFalse
@@ -312,8 +312,8 @@ namespace com.lanbenia.apiwrapper.cli
             private static readonly string PRESCAN_SUBMITTED = "Pre-Scan Submitted";
             private static readonly string PREFLIGHT_SUBMITTED = "Preflight Submitted";
             private static readonly string PRESCAN_FAILED = "Pre-Scan Failed";
-            private static readonly string PRESCAN_SUCESS = "Pre-Scan Success";
-            private static readonly string PREFLIGHT_SUCESS = "Preflight Success";
+            private static readonly string PRESCAN_SUCCESS = "Pre-Scan Success";
+            private static readonly string PREFLIGHT_SUCCESS = "Preflight Success";
             private static readonly string NO_MODULES_DEFINED = "No Modules Defined";
             private static readonly string PRESCAN_CANCELLED = "Pre-Scan Cancelled";
             private static readonly string CONDITIONAL_PASS = "Conditional Pass";
@@ -325,7 +325,7 @@ namespace com.lanbenia.apiwrapper.cli
                        (String.Compare(status, PRESCAN_FAILED) == 0);
             }
 
-            public static bool IsInComplete(String status)
+            public static bool IsIncomplete(String status)
             {
                 return (String.Compare(status, INCOMPLETE) == 0) ||
                        (String.Compare(status, NO_MODULES_DEFINED) == 0) ||
@@ -338,20 +338,20 @@ namespace com.lanbenia.apiwrapper.cli
                        (String.Compare(status, PREFLIGHT_SUBMITTED) == 0);
             }
 
-            public static bool IsPreScanSucess(String status)
+            public static bool IsPreScanSuccess(String status)
             {
-                return (String.Compare(status, PRESCAN_SUCESS) == 0) ||
-                       (String.Compare(status, PREFLIGHT_SUCESS) == 0);
+                return (String.Compare(status, PRESCAN_SUCCESS) == 0) ||
+                       (String.Compare(status, PREFLIGHT_SUCCESS) == 0);
             }
 
             /// <summary>
             /// Covers a submitted or successful pre-scan and a scan that is running or queued.
             /// Results Ready is not included.
             /// </summary>
-            public static bool IsInProgess(String status)
+            public static bool IsInProgress(String status)
             {
                 return IsPreScanSubmitted(status) ||
-                       IsPreScanSucess(status) ||
+                       IsPreScanSuccess(status) ||
                        (String.Compare(status, SCAN_IN_PROCESS) == 0) ||
                        (String.Compare(status, SUBMITTED_TO_ENGINE) == 0);
             }
@@ -2237,7 +2237,7 @@ namespace com.lanbenia.apiwrapper.cli
 
                 if (!error)
                 {
-                    CommonUploadAndScan2(options);
+                    CreateBuildUploadAndScan(options);
                 }
                 else
                 {
@@ -2245,7 +2245,7 @@ namespace com.lanbenia.apiwrapper.cli
                 }
             }
 
-            private void CommonUploadAndScan2(Options options)
+            private void CreateBuildUploadAndScan(Options options)
             {
                 // The version text "timestamp", matched without regard to case, is replaced by the
                 // local time, for example "2024-05-01-13:45:07".
@@ -2265,8 +2265,8 @@ namespace com.lanbenia.apiwrapper.cli
                     String getBuildInfoResult = GetBuildInfo(options, false);
                     String buildStatus = ParseBuildStatus(getBuildInfoResult);
 
-                    if (Build.IsInProgess(buildStatus) ||
-                        Build.IsInComplete(buildStatus))
+                    if (Build.IsInProgress(buildStatus) ||
+                        Build.IsIncomplete(buildStatus))
                     {
                         ErrorWriteLine("* A scan is in progress or has failed to complete successfully. Wait for the current scan to complete or delete the failed scan from the Lanbenia Platform and try again.");
                     }
@@ -2533,9 +2533,9 @@ namespace com.lanbenia.apiwrapper.cli
             {
                 XmlNode xmlNode = GetXmlNode(xmlBuildInfoResult,
                     "/*/*[local-name()='build'][@version]");
-                String buildStatus = xmlNode.Attributes.GetNamedItem("version").Value;
+                String buildVersion = xmlNode.Attributes.GetNamedItem("version").Value;
 
-                return buildStatus;
+                return buildVersion;
             }
 
             private String ParseSandboxId(Options options, String xmlSandboxListResult)
@@ -2709,19 +2709,19 @@ namespace com.lanbenia.apiwrapper.cli
             {
                 String result = null;
                 short delayMinutes = pollInterval;
-                String getBuildInfoResult = null;
+                String buildStatus = null;
                 String version = null;
 
                 while ((result = GetBuildInfo(options, false)) != null)
                 {
-                    getBuildInfoResult = ParseBuildStatus(result);
+                    buildStatus = ParseBuildStatus(result);
                     version = ParseBuildVersion(result);
 
-                    if (String.Compare(getBuildInfoResult, "Pre-Scan Submitted", true) == 0
-                        || String.Compare(getBuildInfoResult, "Preflight Submitted", true) == 0)
+                    if (String.Compare(buildStatus, "Pre-Scan Submitted", true) == 0
+                        || String.Compare(buildStatus, "Preflight Submitted", true) == 0)
                     {
                         InfoWriteLine("\r\nThe status of \"{0}\" is \"{1}\".\r\nRequesting build info again in {2} minutes.",
-                            version, getBuildInfoResult, delayMinutes);
+                            version, buildStatus, delayMinutes);
                         // The poll interval is in minutes. The default of 2 gives a sleep of
                         // 120000 ms.
                         Thread.Sleep(delayMinutes * 1000 * 60);
@@ -2733,20 +2733,20 @@ namespace com.lanbenia.apiwrapper.cli
                 }
 
                 if (result != null
-                    && String.Compare(getBuildInfoResult, "Pre-Scan Success", true) != 0
-                    && String.Compare(getBuildInfoResult, "Preflight Success", true) != 0)
+                    && String.Compare(buildStatus, "Pre-Scan Success", true) != 0
+                    && String.Compare(buildStatus, "Preflight Success", true) != 0)
                 {
-                    if (String.Compare(getBuildInfoResult, "Scan In Process", true) == 0
-                        || String.Compare(getBuildInfoResult, "Submitted to Engine", true) == 0
-                        || String.Compare(getBuildInfoResult, "Results Ready", true) == 0)
+                    if (String.Compare(buildStatus, "Scan In Process", true) == 0
+                        || String.Compare(buildStatus, "Submitted to Engine", true) == 0
+                        || String.Compare(buildStatus, "Results Ready", true) == 0)
                     {
                         InfoWriteLine("\r\nThe status of the \"{0}\" is \"{1}\".",
-                            version, getBuildInfoResult);
+                            version, buildStatus);
                     }
                     else
                     {
                         ErrorWriteLine("\r\nThe status of \"{0}\" is \"{1}\". Unable to continue.",
-                            version, getBuildInfoResult);
+                            version, buildStatus);
                         result = null;
                     }
                 }
@@ -3114,8 +3114,8 @@ namespace com.lanbenia.apiwrapper.cli
             /// Flattens the children of the root element into CSV. The first time an element name
             /// appears, a blank line (except before the first group) and a header row of
             /// upper-cased attribute names are written. Later elements with the same name write
-            /// values only. Values containing a space are quoted, and embedded quotes are doubled.
-            /// A value with a comma but no space is not quoted.
+            /// values only. Values containing a space, a comma or a quote are quoted, and embedded
+            /// quotes are doubled.
             /// </summary>
             private String GetCsvString(String xmlString)
             {
@@ -3155,12 +3155,12 @@ namespace com.lanbenia.apiwrapper.cli
                                     attributeNames[j] = xmlNode.Attributes[j].Name.ToUpper();
                                 }
 
-                                String escapedSingleQuotesString = xmlNode
+                                String escapedValue = xmlNode
                                     .Attributes[j].Value.Replace("\"", "\"\"");
-                                String format = escapedSingleQuotesString.IndexOfAny(new[] { ' ', ',', '"' }) >= 0 ?
+                                String format = escapedValue.IndexOfAny(new[] { ' ', ',', '"' }) >= 0 ?
                                     "\"{0}\"" : "{0}";
 
-                                attributeValues[j] = String.Format(format, escapedSingleQuotesString);
+                                attributeValues[j] = String.Format(format, escapedValue);
                             }
 
                             if (isFirstGroupOfResults)
@@ -3574,14 +3574,14 @@ namespace com.lanbenia.apiwrapper.cli
                     int count = 0;
                     parser.Settings = new Parser.CommandLineParserSettings(null);
 
-                    foreach (String[] args_row_copy in args_list)
+                    foreach (String[] args_row in args_list)
                     {
                         try
                         {
                             InfoWriteLine(new String('*', 40));
                             InfoWriteLine("Command:\t{0}/{1}", ++count, args_list.Count);
                             InfoWriteLine(new String('*', 40));
-                            parser.Parse(options, args_row_copy);
+                            parser.Parse(options, args_row);
                             SwitchOptions(options);
                         }
                         catch (Exception e)
