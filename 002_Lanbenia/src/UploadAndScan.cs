@@ -17,7 +17,7 @@ namespace Lanbenia
     /// </summary>
     [Designer(typeof(UploadAndScanDesigner))]
     [ToolboxBitmap(typeof(UploadAndScan), "Images.VCLogo_16_blue.bmp")]
-    [Description("Upload and Scan with Lanbenia")]
+    [Description(Descriptions.Activity)]
     [BuildActivity(HostEnvironmentOption.All)]
     public class UploadAndScan : CodeActivity
     {  
@@ -29,44 +29,44 @@ namespace Lanbenia
         /// </summary>
         [ProcessParameter]
         [RequiredArgument]
-        [Editor("Microsoft.TeamFoundation.Build.Controls.BuildNumberFormatEditor, Microsoft.TeamFoundation.Build.Controls", typeof(UITypeEditor))]
-        [Category("3. Build Definition Arguments")]
-        [Description("Enter the name of the application.  This can be an application that already exists on the Lanbenia Platform, or a new one that TFS creates.")]
-        [DisplayName("1. Application Name")]
+        [Editor(Editors.BuildNumberFormatEditor, typeof(UITypeEditor))]
+        [Category(Categories.BuildDefinition)]
+        [Description(Descriptions.ApplicationName)]
+        [DisplayName(DisplayNames.ApplicationName)]
         public InArgument<string> ApplicationName { get; set; }
 
         [ProcessParameter]
         [RequiredArgument]
-        [Category("3. Build Definition Arguments")]
-        [Description("True to create a new application if a matching application is not found on the Lanbenia Platform.")]
-        [DisplayName("2. Create Application")]
+        [Category(Categories.BuildDefinition)]
+        [Description(Descriptions.CreateApplication)]
+        [DisplayName(DisplayNames.CreateApplication)]
         public InArgument<bool> CreateApplication { get; set; }
 
         [ProcessParameter]
-        [Editor("Microsoft.TeamFoundation.Build.Controls.BuildNumberFormatEditor, Microsoft.TeamFoundation.Build.Controls", typeof(UITypeEditor))]
-        [Category("3. Build Definition Arguments")]
-        [Description("Enter the name of the sandbox.  This can be a sandbox that already exists on the Lanbenia Platform, or a new one that TFS creates.")]
-        [DisplayName("4. Sandbox Name")]
+        [Editor(Editors.BuildNumberFormatEditor, typeof(UITypeEditor))]
+        [Category(Categories.BuildDefinition)]
+        [Description(Descriptions.SandboxName)]
+        [DisplayName(DisplayNames.SandboxName)]
         public InArgument<string> SandboxName { get; set; }
 
         [ProcessParameter]
-        [Category("3. Build Definition Arguments")]
-        [Description("True to create a new sandbox if a sandbox name is provided and a matching sandbox is not found on the Lanbenia Platform.")]
-        [DisplayName("5. Create Sandbox")]
+        [Category(Categories.BuildDefinition)]
+        [Description(Descriptions.CreateSandbox)]
+        [DisplayName(DisplayNames.CreateSandbox)]
         public InArgument<bool> CreateSandbox { get; set; }
 
         [ProcessParameter]
         [RequiredArgument]
-        [Editor("Microsoft.TeamFoundation.Build.Controls.BuildNumberFormatEditor, Microsoft.TeamFoundation.Build.Controls", typeof(UITypeEditor))]
-        [Category("3. Build Definition Arguments")]
-        [Description("The name of the scan request.")]
-        [DisplayName("6. Scan Name")]
+        [Editor(Editors.BuildNumberFormatEditor, typeof(UITypeEditor))]
+        [Category(Categories.BuildDefinition)]
+        [Description(Descriptions.ScanName)]
+        [DisplayName(DisplayNames.ScanName)]
         public InArgument<string> ScanName { get; set; }
 
         [ProcessParameter]
-        [Category("3. Build Definition Arguments")]
-        [Description("Enter the business criticality for the application.")]
-        [DisplayName("3. Business Criticality")]
+        [Category(Categories.BuildDefinition)]
+        [Description(Descriptions.BusinessCriticality)]
+        [DisplayName(DisplayNames.BusinessCriticality)]
         public InArgument<BusinessCriticality> BusinessCriticality { get; set; }
 
         /// <summary>
@@ -74,48 +74,48 @@ namespace Lanbenia
         /// as the credential type, and the argument builder reads it directly.
         /// </summary>
         [Editor(typeof(CredentialsTypeEditor), typeof(PropertyValueEditor))]
-        [Category("1. Lanbenia Credentials")]
-        [Description("Enter the Lanbenia user credentials type.")]
-        [DisplayName("1. Type")]
+        [Category(Categories.Credentials)]
+        [Description(Descriptions.CredentialsType)]
+        [DisplayName(DisplayNames.CredentialsType)]
         public bool IsApiCredential { get; set; }
 
         /// <summary>
-        /// The designer compares this exact label, "2. Username", and switches it to "2. ID" when
-        /// IsApiCredential is true. Keep it in step with UploadAndScanDesigner.
+        /// The designer compares this label with DisplayNames.Username and switches it to
+        /// DisplayNames.ID when IsApiCredential is true.
         /// </summary>
         [RequiredArgument]
-        [Category("1. Lanbenia Credentials")]
-        [Description("Enter your Lanbenia user credentials for all build requests.")]
-        [DisplayName("2. Username")]
+        [Category(Categories.Credentials)]
+        [Description(Descriptions.Username)]
+        [DisplayName(DisplayNames.Username)]
         public InArgument<string> Username { get; set; }
 
         /// <summary>
-        /// The designer switches this label to "3. Key" when IsApiCredential is true.
+        /// The designer switches this label to DisplayNames.Key when IsApiCredential is true.
         /// </summary>
         [RequiredArgument]
-        [Category("1. Lanbenia Credentials")]
-        [Description("Enter your Lanbenia user credentials for all build requests.")]
-        [DisplayName("3. Password")]
+        [Category(Categories.Credentials)]
+        [Description(Descriptions.Password)]
+        [DisplayName(DisplayNames.Password)]
         public InArgument<string> Password { get; set; }
 
-        [Category("4. Proxy Settings")]
-        [Description("Enter the proxy host.")]
-        [DisplayName("1. Proxy Host")]
+        [Category(Categories.ProxySettings)]
+        [Description(Descriptions.ProxyHost)]
+        [DisplayName(DisplayNames.ProxyHost)]
         public InArgument<string> ProxyHost { get; set; }
 
-        [Category("4. Proxy Settings")]
-        [Description("Enter the port number if the proxy host has a port.")]
-        [DisplayName("2. Proxy Port")]
+        [Category(Categories.ProxySettings)]
+        [Description(Descriptions.ProxyPort)]
+        [DisplayName(DisplayNames.ProxyPort)]
         public InArgument<string> ProxyPort { get; set; }
 
-        [Category("4. Proxy Settings")]
-        [Description("If the proxy server is password protected, enter your username and password in the Username and Password fields.")]
-        [DisplayName("3. Proxy Username")]
+        [Category(Categories.ProxySettings)]
+        [Description(Descriptions.ProxyUsername)]
+        [DisplayName(DisplayNames.ProxyUsername)]
         public InArgument<string> ProxyUsername { get; set; }
 
-        [Category("4. Proxy Settings")]
-        [Description("If the proxy server is password protected, enter your username and password in the Username and Password fields.")]
-        [DisplayName("4. Proxy Password")]
+        [Category(Categories.ProxySettings)]
+        [Description(Descriptions.ProxyPassword)]
+        [DisplayName(DisplayNames.ProxyPassword)]
         public InArgument<string> ProxyPassword { get; set; }
 
         #endregion
@@ -127,9 +127,9 @@ namespace Lanbenia
         /// binaries directory.
         /// </summary>
         [RequiredArgument]
-        [Category("2. Binaries Directory Filepath")]
-        [Description("Determine the filepath of the directory or directories containing the files to upload for scanning.  Default value: \"{BinariesDirectory}\". The folderpath of the directory containing the build's \"bin\" directory can be obtained using the \"GetBuildDirectory\" activity.")]
-        [DisplayName("1. Filepath")]
+        [Category(Categories.Upload)]
+        [Description(Descriptions.Filepath)]
+        [DisplayName(DisplayNames.Filepath)]
         public InArgument<string[]> Filepath { get; set; }
 
         #endregion
@@ -143,7 +143,7 @@ namespace Lanbenia
             {
                 // Shows a readable name while DisplayName still holds the default type name. Any
                 // name set explicitly is returned unchanged.
-                return base.DisplayName == typeof(UploadAndScan).Name ? "Upload and Scan with Lanbenia" : base.DisplayName;
+                return base.DisplayName == typeof(UploadAndScan).Name ? DisplayNames.Activity : base.DisplayName;
             }
             set
             {
@@ -154,16 +154,16 @@ namespace Lanbenia
         protected override void Execute(CodeActivityContext context)
         {
             // Begin and end markers bracket the parser output in the build log.
-            context.TrackBuildWarning("\r\n--Begin UploadAndScan--");
+            context.TrackBuildWarning("\r\n" + Messages.BeginUploadAndScan);
 
-            com.lanbenia.apiwrapper.cli.LanneRelommand.LanbeniaParser miscCommands = new com.lanbenia.apiwrapper.cli.LanneRelommand.LanbeniaParser();
+            com.lanbenia.apiwrapper.cli.LanneRelommand.LanbeniaParser parser = new com.lanbenia.apiwrapper.cli.LanneRelommand.LanbeniaParser();
             // Output and errors are both logged at High importance; errors also carry Error
             // severity.
-            miscCommands.SetOutputWriter(new ContextWriter(context, BuildMessageImportance.High));
-            miscCommands.SetErrorWriter(new ContextWriter(context, BuildMessageImportance.High, Microsoft.TeamFoundation.VersionControl.Client.SeverityType.Error));
-            miscCommands.Parse(UploadAndScanArgsBuilder.BuildUploadAndScanArgs(context, this));
+            parser.SetOutputWriter(new ContextWriter(context, BuildMessageImportance.High));
+            parser.SetErrorWriter(new ContextWriter(context, BuildMessageImportance.High, Microsoft.TeamFoundation.VersionControl.Client.SeverityType.Error));
+            parser.Parse(UploadAndScanArgsBuilder.BuildUploadAndScanArgs(context, this));
 
-            context.TrackBuildWarning("--End UploadAndScan--");
+            context.TrackBuildWarning(Messages.EndUploadAndScan);
         }
 
         protected override void CacheMetadata(CodeActivityMetadata metadata)

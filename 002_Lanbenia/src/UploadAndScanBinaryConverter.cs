@@ -21,18 +21,18 @@ namespace Lanbenia
             // "Username/Password".
             if (true.Equals(value))
             {
-                return "ID/Key";
+                return CredentialsType.IDKey;
             }
             else
             {
-                return "Username/Password";
+                return CredentialsType.UserPass;
             }
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Any value other than exactly "ID/Key", including null, converts back to false.
-            return "ID/Key".Equals(value);
+            return CredentialsType.IDKey.Equals(value);
         }
 
         #endregion
@@ -49,17 +49,17 @@ namespace Lanbenia
         {
             if (true.Equals(value))
             {
-                return "ID";
+                return CredentialsType.ID;
             }
             else
             {
-                return "Username";
+                return CredentialsType.User;
             }
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return "ID".Equals(value);
+            return CredentialsType.ID.Equals(value);
         }
 
         #endregion
@@ -76,17 +76,17 @@ namespace Lanbenia
         {
             if (true.Equals(value))
             {
-                return "Key";
+                return CredentialsType.Key;
             }
             else
             {
-                return "Password";
+                return CredentialsType.Pass;
             }
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return "Key".Equals(value);
+            return CredentialsType.Key.Equals(value);
         }
 
         #endregion
@@ -115,7 +115,7 @@ namespace Lanbenia
             FrameworkElementFactory comboFactory = new FrameworkElementFactory(typeof(System.Windows.Controls.ComboBox));
             comboFactory.SetValue(System.Windows.Controls.ComboBox.SelectedValueProperty, valueBinding);
             // These items must equal the strings the converter returns.
-            comboFactory.SetValue(System.Windows.Controls.ComboBox.ItemsSourceProperty, new[] { "Username/Password", "ID/Key" });
+            comboFactory.SetValue(System.Windows.Controls.ComboBox.ItemsSourceProperty, new[] { CredentialsType.UserPass, CredentialsType.IDKey });
 
             InlineEditorTemplate = new DataTemplate
             {

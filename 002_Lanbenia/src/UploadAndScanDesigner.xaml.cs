@@ -137,10 +137,10 @@ namespace Lanbenia
                                         // Relabels only when the label disagrees with the flag.
                                         // For example, true with "2. Username" gives true ^ false
                                         // = true; true with "2. ID" gives true ^ true = false.
-                                        if (isApiCredential ^ oldDisplayName != "2. Username") //XOR
+                                        if (isApiCredential ^ oldDisplayName != DisplayNames.Username) //XOR
                                         {
-                                            PropertyUtil.SetPropertyDisplayName(modelItem, "Username", isApiCredential ? "2. ID" : "2. Username");
-                                            PropertyUtil.SetPropertyDisplayName(modelItem, "Password", isApiCredential ? "3. Key" : "3. Password");
+                                            PropertyUtil.SetPropertyDisplayName(modelItem, "Username", isApiCredential ? DisplayNames.ID : DisplayNames.Username);
+                                            PropertyUtil.SetPropertyDisplayName(modelItem, "Password", isApiCredential ? DisplayNames.Key : DisplayNames.Password);
 
                                             // Reselecting the item makes the property grid show
                                             // the new labels.
@@ -184,8 +184,8 @@ namespace Lanbenia
                     BinariesDirectoryUtil.AddBinariesDirectoryReference(ModelItem, "Filepath", false);
                 }
 
-                UploadAndScanDialog fileSizeDialogReferences = new UploadAndScanDialog(this);
-                bool? dialogResult = fileSizeDialogReferences.ShowDialog();
+                UploadAndScanDialog uploadAndScanDialog = new UploadAndScanDialog(this);
+                bool? dialogResult = uploadAndScanDialog.ShowDialog();
 
                 // A null result (window closed without Save) counts as cancel.
                 if (!(dialogResult ?? false) && undoPoint != null)

@@ -134,7 +134,7 @@ namespace Lanbenia.Designers.Utils
 
             activity.Value = new InArgument<string>()
             {
-                Expression = ExpressionUtil.NewValueExpression<string>("BuildDirectory + \"\\bin\"", editingContext)
+                Expression = ExpressionUtil.NewValueExpression<string>(BuildDirectoryIdentifier + " + \"\\bin\"", editingContext)
             };
 
             return activity;

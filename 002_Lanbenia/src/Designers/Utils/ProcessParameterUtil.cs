@@ -110,9 +110,6 @@ namespace Lanbenia.Designers.Utils {
         /// <see cref="CategoryAttribute"/>, ReadOnlyProperty.
         /// </remarks>
         private static void AddProcessParameterMetadata(ModelItem modelItem) {
-            // Assembly-qualified type name compared as exact text with the property's
-            // EditorAttribute; a different spelling or version suffix will not match.
-            const string BUILD_NUMBER_FORMAT_EDITOR_TYPE_NAME = "Microsoft.TeamFoundation.Build.Controls.BuildNumberFormatEditor, Microsoft.TeamFoundation.Build.Controls";
             if(modelItem != null) {
                 KeyedCollection<string, DynamicActivityProperty> rootProperties = ReadRootProperties(modelItem);
                 if(rootProperties != null) {
@@ -149,16 +146,18 @@ namespace Lanbenia.Designers.Utils {
                                 // Every parameter is placed in this one category; the label is
                                 // later matched by the property panel relabelling through regular
                                 // expressions.
-                                parameterMetadata.Category = "#900 Lanbenia";
+                                parameterMetadata.Category = Categories.Lanbenia;
                                 parameterMetadata.BrowsableWhen = BrowsableContext.Always;
                                 parameterMetadata.DisplayName = GetPropertyDisplayName(property);
                                 parameterMetadata.Description = GetPropertyDescription(property);
                                 // Boolean in-arguments are never marked required; see IsRequired.
                                 parameterMetadata.Required = IsRequired(property);
                                 // Only this one editor is copied into the metadata; other
-                                // EditorAttribute values are not carried over.
-                                if(GetPropertyEditorName(property) == BUILD_NUMBER_FORMAT_EDITOR_TYPE_NAME) {
-                                    parameterMetadata.Editor = BUILD_NUMBER_FORMAT_EDITOR_TYPE_NAME;
+                                // EditorAttribute values are not carried over. The assembly-qualified
+                                // name is compared as exact text, so a different spelling or version
+                                // suffix will not match.
+                                if(GetPropertyEditorName(property) == Editors.BuildNumberFormatEditor) {
+                                    parameterMetadata.Editor = Editors.BuildNumberFormatEditor;
                                 }
                                 metadataCollection.Add(parameterMetadata);
                             }
@@ -353,10 +352,10 @@ namespace Lanbenia.Designers.Utils {
                 ModelPropertyCollection modelProperties = ReadProperties(modelItem);
                 if(modelProperties != null) {
                     foreach(ModelProperty property in modelProperties) {
-                        AttributeCollection propertyAattributes = property.Attributes;
+                        AttributeCollection propertyAttributes = property.Attributes;
                         // Only properties carrying ProcessParameterAttribute count; all other
                         // properties of the activity are ignored.
-                        if(propertyAattributes != null && propertyAattributes.Contains(ProcessParameterAttribute)) {
+                        if(propertyAttributes != null && propertyAttributes.Contains(ProcessParameterAttribute)) {
                             properties.Add(property);
                         }
                     }

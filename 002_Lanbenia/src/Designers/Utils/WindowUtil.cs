@@ -15,8 +15,8 @@ namespace Lanbenia.Designers.Utils
     {
         #region Native Method Constants
 
-        private const int WL_EXSTYLE = -20; // structure index for the extended window style
-        private const int WL_EXDLGMODALFRAME = 0x00000001; // value for an extended window style to display a dialog's modal frame
+        private const int GWL_EXSTYLE = -20; // structure index for the extended window style
+        private const int WS_EX_DLGMODALFRAME = 0x00000001; // value for an extended window style to display a dialog's modal frame
         private const uint SWP_NOSIZE = 0x0001; // to maintain the window size
         private const uint SWP_NOMOVE = 0x0002; // to maintain the current position
         private const uint SWP_NOZORDER = 0x0004; // to maintain the current Z order (ignores second argument)
@@ -54,9 +54,9 @@ namespace Lanbenia.Designers.Utils
 
                     // Get the current window's extended styles and show its modal frame instead of a default window frame.
                     // The modal frame will also remove the icon and system commands (e.g. maximize, minimize).
-                    var extendedStyle = GetWindowLong(hwnd, WL_EXSTYLE) | WL_EXDLGMODALFRAME;
+                    var extendedStyle = GetWindowLong(hwnd, GWL_EXSTYLE) | WS_EX_DLGMODALFRAME;
                     // The OR keeps existing extended styles and only adds the modal-frame bit.
-                    SetWindowLong(hwnd, WL_EXSTYLE, extendedStyle);
+                    SetWindowLong(hwnd, GWL_EXSTYLE, extendedStyle);
 
                     // Update the non-client (e.g. title bar) size.
                     SetWindowPos(hwnd, IntPtr.Zero, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_NOZORDER | SWP_FRAMECHANGED);
