@@ -123,7 +123,7 @@ namespace Lanbenia.Activities.Writers
             // Error output whose text matches "The file ... cannot be analyzed" is routed as
             // warnings instead of errors, so a file the scanner skips does not fail the build. The
             // check covers the whole value, so every line split from it is routed the same way.
-            bool israwWarning = (_severity == SeverityType.Error) && Regex.IsMatch(value, "The file .*? cannot be analyzed", RegexOptions.IgnoreCase);
+            bool isRawWarning = (_severity == SeverityType.Error) && Regex.IsMatch(value, "The file .*? cannot be analyzed", RegexOptions.IgnoreCase);
 
             // Splitting with StringSplitOptions.None keeps empty entries, so "a\r\nb\r\n" yields
             // three lines and the trailing empty one is also sent to the build log.
@@ -138,7 +138,7 @@ namespace Lanbenia.Activities.Writers
                     //// output each line as its own string value
                     foreach (string msg in msgAry)
                     {
-                        if (!israwWarning)
+                        if (!isRawWarning)
                         {
                             WriteSingleLineString(msg);
                         }
